@@ -1,0 +1,9 @@
+namespace taltaTro.Hurricane.InterOp
+{
+    /// <summary>
+    /// Declares no members, so it carries no state or behavior.
+    /// </summary>
+    public class InterOpStub
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+
+namespace taltaTro.Hurricane.InterOp.Windows
+{
+    /// <summary>
+    /// Carries one Windows Forms message, set only at construction.
+    /// </summary>
+    public class WindowsMessagePumpEventArgs : EventArgs
+    {
+        public Message Message { get; private set; }
+
+        public WindowsMessagePumpEventArgs(Message message)
+        {
+            this.Message = message;
+        }
+    }
+}
