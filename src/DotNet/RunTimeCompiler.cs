@@ -113,7 +113,7 @@ namespace taltaTro.Hurricane.InterOp.DotNet {
         }
     }
 
-    public class CompilerOutputEventArgs : EventArgs {
+    public class CompilerOutputEventArgs : System.EventArgs {
         public string Output { get; set; }
         public string Errors { get; set; }
         public CompilerResults CompilerResults { get; set; }

@@ -5,7 +5,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
 {
     public static class ObjectHelper
     {
-        public static IntPtr GetPointer(object @object)
+        public static IntPtr GetPointer(this object @object)
         {
             try
             {

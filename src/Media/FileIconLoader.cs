@@ -35,7 +35,7 @@ namespace taltaTro.Hurricane.InterOp.Media
                 0,
                 ref fileInfo,
                 (uint)Marshal.SizeOf(fileInfo),
-                Shell32.SHGFI_ICON | Shell32.SHGFI_SMALLICON);
+                Constants.SHGFI_ICON | Constants.SHGFI_SMALLICON);
 
             if (fileInfo.hIcon == IntPtr.Zero)
             {
@@ -75,7 +75,7 @@ namespace taltaTro.Hurricane.InterOp.Media
                 0,
                 ref fileInfo,
                 (uint)Marshal.SizeOf(fileInfo),
-                Shell32.SHGFI_ICON | Shell32.SHGFI_LARGEICON);
+                Constants.SHGFI_ICON | Constants.SHGFI_LARGEICON);
 
             if (fileInfo.hIcon == IntPtr.Zero)
             {

@@ -6,7 +6,7 @@ namespace taltaTro.Hurricane.InterOp.Windows
     /// <summary>
     /// Carries one Windows Forms message, set only at construction.
     /// </summary>
-    public class WindowsMessagePumpEventArgs : EventArgs
+    public class WindowsMessagePumpEventArgs : System.EventArgs
     {
         public Message Message { get; private set; }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
+using taltaTro.Hurricane.InterOp.Marshalling;
 using taltaTro.Hurricane.InterOp.Wrapper.Enums;
 using taltaTro.Hurricane.InterOp.Wrapper.EventArgs;
 using taltaTro.Hurricane.InterOp.Wrapper.Structs;
