@@ -103,9 +103,8 @@ namespace taltaTro.Hurricane.InterOp.DotNet {
             }
 
 
-            // The Errors collection also holds warnings, so a warning alone makes this return
-            // null.
-            if (results.Errors.Count > 0) {
+            // The Errors collection also holds warnings; only real errors make this return null.
+            if (results.Errors.HasErrors) {
                 return null;
             }
 

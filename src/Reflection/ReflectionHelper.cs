@@ -443,7 +443,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
                 result = typeof(List<>).CreateInstanceOfType(genericType);
                 foreach (var item in (IEnumerable)value)
                 {
-                    result.InvokeMethod("Add", item.CloneObject());
+                    result.InvokeMethod("Add", item.IsSimpleType() ? item : item.CloneObject());
                 }
             }
             else
@@ -465,7 +465,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
             var result = value.GetType().CreateInstanceOfType();
             foreach (var item in (IEnumerable)value)
             {
-                result.InvokeMethod("Add", item.CloneObject());
+                result.InvokeMethod("Add", item.IsSimpleType() ? item : item.CloneObject());
             }
             return result;
         }
@@ -492,12 +492,11 @@ namespace taltaTro.Hurricane.InterOp.Reflection
         /// <returns></returns>
         public static object GetPropertyValue(this object instance, string propertyName, params object[] parameters)
         {
-            // Every property is read before filtering by name, so an indexer or a throwing getter
-            // elsewhere can make the lookup fail.
+            // Only the property with that name is read, so other indexers or throwing getters do
+            // not get in the way.
             return instance.GetType().GetProperties()
-                .Select(propertyInfo => new { propertyInfo, value = propertyInfo.GetValue(instance, parameters) })
-                .Where(b => b.propertyInfo.Name.ToLower() == propertyName.ToLower())
-                .Select(b => b.value)
+                .Where(propertyInfo => propertyInfo.Name.ToLower() == propertyName.ToLower())
+                .Select(propertyInfo => propertyInfo.GetValue(instance, parameters))
                 .FirstOrDefault();
         }
         /// <summary>
