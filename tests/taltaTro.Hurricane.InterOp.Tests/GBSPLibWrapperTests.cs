@@ -12,9 +12,8 @@ namespace taltaTro.Hurricane.InterOp.Tests
     /// <summary>
     /// Under Mono the wrapper runs against the GBSPLib.dll stand-in in stubs/.
     /// </summary>
-    public class GBSPLibWrapperTests : IDisposable
+    public class GBSPLibWrapperTests : TemporaryFolderTest
     {
-        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         private readonly GBSPLibWrapper _wrapper = new GBSPLibWrapper();
         private readonly List<GbspLibMessageEventArgs> _messages = new List<GbspLibMessageEventArgs>();
         private readonly string _mapFile;
@@ -26,10 +25,10 @@ namespace taltaTro.Hurricane.InterOp.Tests
             _wrapper.OnMessageReceived += (sender, e) => _messages.Add(e);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _wrapper.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

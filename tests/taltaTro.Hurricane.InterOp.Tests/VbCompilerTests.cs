@@ -10,15 +10,8 @@ namespace taltaTro.Hurricane.InterOp.Tests
     /// <summary>
     /// Under Mono, VBCodeProvider runs `vbnc` from PATH: the stand-in in stubs/.
     /// </summary>
-    public class VbCompilerTests : IDisposable
+    public class VbCompilerTests : TemporaryFolderTest
     {
-        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         private VbCompiler CompilerFor(string source)
         {
             var sourceFile = Path.Combine(_folder, "Calculator.vb");

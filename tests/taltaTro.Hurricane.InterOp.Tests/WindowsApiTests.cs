@@ -11,15 +11,8 @@ namespace taltaTro.Hurricane.InterOp.Tests
     /// <summary>
     /// Jobs that call Windows DLLs; under Mono they run through the stand-in in stubs/.
     /// </summary>
-    public class WindowsApiTests : IDisposable
+    public class WindowsApiTests : TemporaryFolderTest
     {
-        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void DriveLettersAreMappedAndRemoved()
         {
