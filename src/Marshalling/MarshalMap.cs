@@ -100,6 +100,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             // TDataObject needs a public parameterless constructor.
             ObjectInstance = Activator.CreateInstance<TDataObject>();
             _data = data;
+            _mappings.Clear();
             calculatedSize = Configure(ObjectInstance, data.Length, startIndex, MarshallingOperation.Map);
 
             Thread.CurrentThread.CurrentCulture = previousCulture;
@@ -111,6 +112,9 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
         public byte[] DoUnMapping(TDataObject dataObject)
         {
             ObjectInstance = dataObject;
+            // Without data Map only records the layout, so the object keeps its own values.
+            _data = null;
+            _mappings.Clear();
             // Writing uses only the order of the mappings; StartIndex is ignored and each value is
             // added after the one before.
             Configure(dataObject, 0, 0, MarshallingOperation.UnMap);
@@ -120,8 +124,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             var previousCulture = Thread.CurrentThread.CurrentCulture;
             var preivousUICulture = Thread.CurrentThread.CurrentUICulture;
 
-            // Mappings are never cleared, so using the same map instance twice would write the
-            // fields twice.
+            // The mappings are cleared before each run, so a map instance can be used again.
             foreach (var map in _mappings)
             {
                 var pinfo = map.Property;
@@ -149,8 +152,8 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             if (mapping.Type == typeof(byte[]))
             {
                 var valueBytes = (byte[])value;
-                var newValue = new byte[valueBytes.Length];
-                Array.Copy(valueBytes, 0, newValue, 0, valueBytes.Length);
+                var newValue = new byte[mapping.Lenght > 0 ? mapping.Lenght : valueBytes.Length];
+                Array.Copy(valueBytes, 0, newValue, 0, Math.Min(valueBytes.Length, newValue.Length));
                 return newValue;
             }
 
@@ -161,9 +164,12 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
 
             if (mapping.Type == typeof(string))
             {
-                // String length is not fixed to the mapped Lenght, so written records can differ
-                // in size from the ones that were read.
-                return (_encoding ?? System.Text.Encoding.Default).GetBytes((string)value);
+                // A mapped Lenght fixes the size: shorter strings are padded with zero bytes and
+                // longer ones cut, so the fields after it keep their place.
+                var stringBytes = (_encoding ?? System.Text.Encoding.Default).GetBytes((string)value);
+                if (mapping.Lenght > 0)
+                    Array.Resize(ref stringBytes, (int)mapping.Lenght);
+                return stringBytes;
             }
 
             // Any other type goes to the BitConverter.GetBytes overload for its type, which uses
@@ -183,7 +189,8 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
                 dataObject.GetType().GetProperty(mapping.Property.Name).SetValue(dataObject, value, null);
 
                 // The return value is the number of bytes used. Example: an int returns 4 and a
-                // bool returns 1, because Marshal.SizeOf would give 4 for a bool.
+                // bool returns 1, because Marshal.SizeOf would give 4 for a bool, and a char 2, where
+                // it would give 1.
                 if (value.GetType() == typeof (byte[]))
                 {
                     return ((byte[]) value).Length;
@@ -195,6 +202,10 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
                 if (value is bool)
                 {
                     return 1;
+                }
+                if (value is char)
+                {
+                    return sizeof(char);
                 }
 
                 return System.Runtime.InteropServices.Marshal.SizeOf(value);

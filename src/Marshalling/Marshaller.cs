@@ -5,8 +5,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
     public class Marshaller
     {
         /// <summary>
-        /// A new map instance is created on every call, because a map keeps state from the last
-        /// run.
+        /// A new map instance is created on every call.
         /// </summary>
         public static TDataObject GetInstance<TMap, TDataObject>(byte[] data, long startIndex = 0) where TMap : MarshalMap<TDataObject>
         {

@@ -11,9 +11,8 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             {
                 GCHandle handle = GCHandle.Alloc(@object, GCHandleType.Pinned);
                 IntPtr result = handle.AddrOfPinnedObject();
-                // Once the handle is freed the object can move again, so the address returned may
-                // already be out of date.
-                handle.Free();
+                // The handle is not freed: the object stays pinned for the life of the process, so
+                // the address stays valid while native code uses it.
                 return result;
             }
             catch (Exception)
