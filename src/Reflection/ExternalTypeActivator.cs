@@ -44,6 +44,10 @@ namespace taltaTro.Hurricane.InterOp.Reflection
         /// </summary>
         public new IEnumerable<Type> JustLoadTypes(bool multicore = true)
         {
+            // Removed first, so that calling again does not subscribe the handler twice. After a
+            // success it stays, because the loaded assemblies resolve each other through it
+            // whenever their code runs.
+            AppDomain.CurrentDomain.AssemblyResolve -= this.CurrentDomain_AssemblyResolve;
             AppDomain.CurrentDomain.AssemblyResolve += this.CurrentDomain_AssemblyResolve;
 
             try

@@ -252,9 +252,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
         /// <returns></returns>
         public static object CreateInstanceOfType(this Type type, Type genericType, params object[] constructorParameters)
         {
-            // Builds an instance of the generic argument only to read its type back, so that
-            // argument must have a public parameterless constructor.
-            return Activator.CreateInstance(type.MakeGenericType(CreateInstanceOfType(genericType).GetType()), constructorParameters);
+            return Activator.CreateInstance(type.MakeGenericType(genericType), constructorParameters);
         }
         /// <summary>
         /// Creates the instance of generic type.
@@ -445,6 +443,17 @@ namespace taltaTro.Hurricane.InterOp.Reflection
                 {
                     result.InvokeMethod("Add", item.IsSimpleType() ? item : item.CloneObject());
                 }
+            }
+            else if (valueType.IsArray)
+            {
+                // An array is rebuilt as an array of its own element type, item by item.
+                var items = (IList)value;
+                var array = Array.CreateInstance(valueType.GetElementType(), items.Count);
+                for (var index = 0; index < items.Count; index++)
+                {
+                    array.SetValue(items[index].IsSimpleType() ? items[index] : items[index].CloneObject(), index);
+                }
+                result = array;
             }
             else
             {

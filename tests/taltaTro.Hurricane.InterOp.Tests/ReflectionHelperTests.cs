@@ -32,6 +32,7 @@ namespace taltaTro.Hurricane.InterOp.Tests
             Assert.Equal("Ann", typeof(Sample).CreateInstanceAs<Sample>("Ann").Name);
             Assert.IsType<List<int>>(typeof(List<>).CreateGenericInstance(new[] { typeof(int) }));
             Assert.IsType<List<Sample>>(typeof(List<>).CreateInstanceOfType(typeof(Sample)));
+            Assert.IsType<List<string>>(typeof(List<>).CreateInstanceOfType(typeof(string)));
             var external = "sample".CreateInstanceOfExternalType(TestAssembly.Location, "Bob");
             Assert.Equal("Bob", ((Sample)external).Name);
             Assert.Null("NoSuchType".CreateInstanceOfExternalType(TestAssembly.Location));
@@ -74,6 +75,7 @@ namespace taltaTro.Hurricane.InterOp.Tests
                 Child = new Sample("Kid"),
                 Numbers = new List<int> { 1, 2, 3 },
                 Words = new List<string> { "a", "b" },
+                Scores = new[] { 4, 5 },
                 Children = new List<Sample> { new Sample("One") }
             };
 
@@ -86,6 +88,8 @@ namespace taltaTro.Hurricane.InterOp.Tests
             Assert.NotSame(source.Numbers, clone.Numbers);
             Assert.Equal(new[] { 1, 2, 3 }, clone.Numbers);
             Assert.Equal(new[] { "a", "b" }, clone.Words);
+            Assert.NotSame(source.Scores, clone.Scores);
+            Assert.Equal(new[] { 4, 5 }, clone.Scores);
             Assert.NotSame(source.Children[0], clone.Children[0]);
             Assert.Equal("One", clone.Children[0].Name);
         }

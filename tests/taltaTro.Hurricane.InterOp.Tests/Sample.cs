@@ -22,6 +22,7 @@ namespace taltaTro.Hurricane.InterOp.Tests
         public Sample Child { get; set; }
         public List<int> Numbers { get; set; }
         public List<string> Words { get; set; }
+        public int[] Scores { get; set; }
         public List<Sample> Children { get; set; }
 
         public string Greet(string other) => $"{Name} greets {other}";
