@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows API under Mono: the few kernel32, gdi32, shell32, winspool.drv and
+ * Stand-in for the Windows API under Mono: the few kernel32, user32, shell32, winspool.drv and
  * credui.dll functions that the library's P/Invoke classes call, mapped to this library by
  * taltaTro.Hurricane.InterOp.dll.config. It is not the Windows API; it only lets the library's
  * code run on Linux.
@@ -68,7 +68,7 @@ int DefineDosDevice(int flags, const char *device, const char *target)
     return unlink(link) == 0;
 }
 
-/* ---- gdi32 and shell32: file icons ---- */
+/* ---- user32 and shell32: file icons ---- */
 
 typedef struct {
     uint32_t GdiplusVersion;
@@ -86,7 +86,7 @@ int GdipDisposeImage(void *image);
 
 typedef struct {
     void *hIcon;
-    intptr_t iIcon;
+    int32_t iIcon;
     uint32_t dwAttributes;
     char szDisplayName[260];
     char szTypeName[80];
@@ -119,7 +119,7 @@ intptr_t SHGetFileInfo(const char *path, uint32_t attributes, SHFILEINFO *info, 
     return 1;
 }
 
-int DeleteObject(void *handle)
+int DestroyIcon(void *handle)
 {
     int slot;
     for (slot = 0; slot < MAX_ICONS; slot++) {

@@ -43,9 +43,9 @@ namespace taltaTro.Hurricane.InterOp.Media
                 return null;
             }
 
-            // The handle is freed in CleanUp right after this, so the Icon returned shares a
-            // handle that has already been released.
-            var icon = (Icon)Icon.FromHandle(fileInfo.hIcon);
+            // The Icon returned is a copy with a handle of its own, because CleanUp releases the
+            // shell's handle right after this.
+            var icon = (Icon)Icon.FromHandle(fileInfo.hIcon).Clone();
 
             CleanUp(fileInfo, newFileName);
 
@@ -83,7 +83,7 @@ namespace taltaTro.Hurricane.InterOp.Media
                 return null;
             }
 
-            var icon = (Icon)Icon.FromHandle(fileInfo.hIcon);
+            var icon = (Icon)Icon.FromHandle(fileInfo.hIcon).Clone();
             CleanUp(fileInfo, newFileName);
             return icon;
         }
@@ -93,8 +93,7 @@ namespace taltaTro.Hurricane.InterOp.Media
         /// </summary>
         private static void CleanUp(SHFILEINFO shinfo, string tempFile)
         {
-            Gdi32.DeleteObject(shinfo.hIcon);
-            Gdi32.DeleteObject(shinfo.iIcon);
+            User32.DestroyIcon(shinfo.hIcon);
 
             if (File.Exists(tempFile))
                 File.Delete(tempFile);

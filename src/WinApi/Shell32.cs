@@ -14,7 +14,7 @@ namespace taltaTro.Hurricane.InterOp.WinApi
         /// item pointers are zero.
         /// </summary>
         private const uint SHCNE_ASSOCCHANGED = 0x08000000;
-        private const uint SHCNF_FLUSH = 0x2000;
+        private const uint SHCNF_FLUSH = 0x1000;
 
         /// <summary>
         ///     Retrieves information about an object in the file system, such as a file, folder, directory, or drive root.
