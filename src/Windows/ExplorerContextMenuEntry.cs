@@ -98,9 +98,16 @@ namespace taltaTro.Hurricane.InterOp.Windows
                         {
                             var shellSubKey = @"shell\" + menuEntryName;
                             // DeleteSubKeyTree throws when the entry does not exist, so Delete
-                            // returns false for an entry that was never created.
-                            key.DeleteSubKeyTree(shellSubKey);
-                            key.Close();
+                            // returns false for an entry that was never created; the key is
+                            // closed either way.
+                            try
+                            {
+                                key.DeleteSubKeyTree(shellSubKey);
+                            }
+                            finally
+                            {
+                                key.Close();
+                            }
                         }
                     }
                 }

@@ -90,7 +90,8 @@ namespace taltaTro.Hurricane.InterOp.Windows
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Built from the same path and index that equality compares.
+            return ToString().GetHashCode();
         }
     }
 }

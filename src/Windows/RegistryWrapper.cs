@@ -25,7 +25,9 @@ namespace taltaTro.Hurricane.InterOp.Windows
 
             for (var index = 0; index < names.Length; index++)
             {
+                var parent = root;
                 root = root.OpenSubKey(names[index]);
+                parent.Close();
 
                 if (root == null)
                 {
@@ -34,7 +36,8 @@ namespace taltaTro.Hurricane.InterOp.Windows
 
                 if (index == names.Length - 1)
                 {
-                    return root.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                    using (root)
+                        return root.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 }
             }
 
@@ -90,7 +93,7 @@ namespace taltaTro.Hurricane.InterOp.Windows
                             }
                             else if (kind == RegistryValueKind.Binary)
                             {
-                                UInt32 val = (UInt32)value;
+                                UInt32 val = Convert.ToUInt32(value);
                                 byte[] bytearray = new byte[4];
                                 bytearray[0] = (byte)(val & 0xFF);
                                 bytearray[1] = (byte)((val & 0xFF00) >> 1);
@@ -109,7 +112,7 @@ namespace taltaTro.Hurricane.InterOp.Windows
                             {
                                 // String form is "x" plus eight hex digits, e.g. 255 becomes
                                 // "x000000FF".
-                                root.SetValue(valueName, "x" + ((UInt32)value).ToString("X8"));
+                                root.SetValue(valueName, "x" + Convert.ToUInt32(value).ToString("X8"));
                             }
                         }
 
@@ -120,7 +123,9 @@ namespace taltaTro.Hurricane.InterOp.Windows
                     }
                 }
 
-                // Each opened or created key becomes the parent for the next path segment.
+                // Each opened or created key becomes the parent for the next path segment; the
+                // parent before it is no longer needed.
+                previousRoot.Close();
                 previousRoot = root;
             }
 
@@ -145,7 +150,9 @@ namespace taltaTro.Hurricane.InterOp.Windows
 
             for (var index = 0; index < names.Length; index++)
             {
+                var parent = root;
                 root = root.OpenSubKey(names[index], true);
+                parent.Close();
 
                 if (root == null)
                 {
@@ -155,6 +162,7 @@ namespace taltaTro.Hurricane.InterOp.Windows
                 if (index == names.Length - 1)
                 {
                     root.DeleteValue(valueName, false);
+                    root.Close();
                 }
             }
         }
@@ -162,7 +170,8 @@ namespace taltaTro.Hurricane.InterOp.Windows
         public static RegistryKey GetRoot()
         {
             // Opened writable because Write and Delete change values below this key.
-            return Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Classes", true);
+            using (var software = Registry.CurrentUser.OpenSubKey("Software", true))
+                return software.OpenSubKey("Classes", true);
         }
     }
 

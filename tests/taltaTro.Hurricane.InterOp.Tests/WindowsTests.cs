@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Win32;
 using taltaTro.Hurricane.InterOp.Windows;
@@ -85,6 +86,7 @@ namespace taltaTro.Hurricane.InterOp.Tests
             Assert.Equal(",0", ProgramIcon.Parse("").ToString());
             Assert.True(icon == new ProgramIcon("app.exe", 2));
             Assert.True(icon != new ProgramIcon("app.exe", 3));
+            Assert.Contains(new ProgramIcon("app.exe", 2), new HashSet<ProgramIcon> { icon });
             Assert.False(icon.Equals(null));
             Assert.True((ProgramIcon)null == null);
             Assert.Throws<FormatException>(() => ProgramIcon.Parse("app.exe,two"));
