@@ -29,6 +29,7 @@ namespace taltaTro.Hurricane.InterOp.Tests
             var error = Assert.Throws<TimeoutException>(() => new SerialPortController(_port).GetReturnValue("AB", 5));
 
             Assert.Contains("'6566'", error.Message);
+            Assert.False(_port.IsOpen);
         }
 
         [Fact]

@@ -64,20 +64,20 @@ namespace taltaTro.Hurricane.InterOp.Devices.PortWrappers {
             }
 
             // Leaves the port as it was found. It is opened only for this call and closed again if
-            // it was closed before.
+            // it was closed before, also when no reply comes.
             var alreadyOpen = IsSerialPortOpen();
 
             if (!alreadyOpen) {
                 OpenPort();
             }
 
-            var barcode = GetComPortResult(command, expectedResultLength);
-
-            if (!alreadyOpen) {
-                ClosePort();
+            try {
+                return GetComPortResult(command, expectedResultLength);
+            } finally {
+                if (!alreadyOpen) {
+                    ClosePort();
+                }
             }
-
-            return barcode;
         }
 
         private string GetComPortResult(string command, int expectedResultLength) {
