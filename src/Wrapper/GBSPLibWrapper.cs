@@ -107,10 +107,10 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
                 .Replace("%i", additionalInfo.ToString())
                 .Replace("%2i", GetFloat(additionalInfo2).ToString())
                 .Replace("%2.2f", GetFloat(additionalInfo2).ToString())
-                .Replace("%3i", additionalInfo.ToString())
-                .Replace("%4i", additionalInfo.ToString())
-                .Replace("%5i", additionalInfo.ToString())
-                .Replace("%6i", additionalInfo2.ToString())
+                .Replace("%3i", additionalInfo3.ToString())
+                .Replace("%4i", additionalInfo4.ToString())
+                .Replace("%5i", additionalInfo5.ToString())
+                .Replace("%6i", additionalInfo6.ToString())
                 .Replace("%7i", additionalInfo7.ToString());
 
             // With no subscribers the event is null, so the message is dropped.
@@ -124,10 +124,10 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
                 .Replace("%i", additionalInfo.ToString())
                 .Replace("%2i", GetFloat(additionalInfo2).ToString())
                 .Replace("%2.2f", GetFloat(additionalInfo2).ToString())
-                .Replace("%3i", additionalInfo.ToString())
-                .Replace("%4i", additionalInfo.ToString())
-                .Replace("%5i", additionalInfo.ToString())
-                .Replace("%6i", additionalInfo2.ToString())
+                .Replace("%3i", additionalInfo3.ToString())
+                .Replace("%4i", additionalInfo4.ToString())
+                .Replace("%5i", additionalInfo5.ToString())
+                .Replace("%6i", additionalInfo6.ToString())
                 .Replace("%7i", additionalInfo7.ToString());
 
             if (this.OnMessageReceived != null)
@@ -437,10 +437,11 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
 
         /// <summary>
         /// No native call is made here. Dispose only drops the subscribers and callback references
-        /// and zeroes the copied table entries.
+        /// and zeroes the copied table entries; every command then throws InvalidOperationException.
         /// </summary>
         public void Dispose()
         {
+            _isInitialized = false;
             this.OnMessageReceived = null;
 
             this._errorCb = null;
