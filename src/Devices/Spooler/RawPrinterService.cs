@@ -45,11 +45,11 @@ namespace taltaTro.Hurricane.InterOp.Devices.Spooler {
 
             Marshal.Copy(documentBytes, 0, unmanagedBytes, fileStreamLength);
 
-            bool result = SendBytesToPrinter(printerName, unmanagedBytes, fileStreamLength, file.Name, RawDataDocumentTypeName);
-
-            Marshal.FreeCoTaskMem(unmanagedBytes);
-
-            return result;
+            try {
+                return SendBytesToPrinter(printerName, unmanagedBytes, fileStreamLength, file.Name, RawDataDocumentTypeName);
+            } finally {
+                Marshal.FreeCoTaskMem(unmanagedBytes);
+            }
         }
 
         /// <summary>
@@ -85,16 +85,17 @@ namespace taltaTro.Hurricane.InterOp.Devices.Spooler {
         /// <param name="printJobName">Name of the printjob which should be shown in the print queue.</param>
         /// <returns>Positive or false, depending on whether the transfer was successful.</returns>
         public static bool SendStringToPrinter(string printerName, string stringToPrint, string printJobName) {
-            int    stringLength       = stringToPrint.Length;
-            // Converts with the system ANSI code page and adds a trailing zero byte. The count
-            // passed on does not include that byte, so it is not sent.
+            // Converts with the system ANSI code page, where a character can take more than one
+            // byte, and adds a trailing zero byte. The count passed on is of the converted bytes
+            // without that zero byte, so it is not sent.
+            int    stringLength       = Encoding.Default.GetByteCount(stringToPrint);
             IntPtr unmanagedBytes      = Marshal.StringToCoTaskMemAnsi(stringToPrint);
-            bool   transmissionSuccess = SendBytesToPrinter(printerName, unmanagedBytes, stringLength, printJobName,
+            try {
+                return SendBytesToPrinter(printerName, unmanagedBytes, stringLength, printJobName,
                                                      RawDataDocumentTypeName);
-
-            Marshal.FreeCoTaskMem(unmanagedBytes);
-
-            return transmissionSuccess;
+            } finally {
+                Marshal.FreeCoTaskMem(unmanagedBytes);
+            }
         }
 
         /// <summary>
@@ -116,12 +117,12 @@ namespace taltaTro.Hurricane.InterOp.Devices.Spooler {
             var unicodePtr = Marshal.AllocCoTaskMem(printBytes.Length);
             Marshal.Copy(printBytes, 0, unicodePtr, printBytes.Length);
 
-            var result = SendBytesToPrinter(printerName, unicodePtr, printBytes.Length, printJobName,
+            try {
+                return SendBytesToPrinter(printerName, unicodePtr, printBytes.Length, printJobName,
                                                      RawDataDocumentTypeName);
-
-            Marshal.FreeCoTaskMem(unicodePtr);
-
-            return result;
+            } finally {
+                Marshal.FreeCoTaskMem(unicodePtr);
+            }
         }
 
         /// <summary>
