@@ -437,7 +437,8 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
 
         /// <summary>
         /// No native call is made here. Dispose only drops the subscribers and callback references
-        /// and zeroes the copied table entries; every command then throws InvalidOperationException.
+        /// and zeroes the copied table entries; every command after it throws
+        /// InvalidOperationException.
         /// </summary>
         public void Dispose()
         {
