@@ -39,17 +39,17 @@ namespace taltaTro.Hurricane.InterOp.Media
             // 5 - DRIVE_CDROM
             // 6 - DRIVE_RAMDISK
 
-            if (create && (driveType != 0 && driveType != 1) || 
-                (!create && driveType != 3))
+            if (create && (driveType != Constants.DRIVE_UNKNOWN && driveType != Constants.DRIVE_NO_ROOT_DIR) || 
+                (!create && driveType != Constants.DRIVE_FIXED))
                 return false;
 
             // Create DosDevice
-            int flags = 0x1;
+            int flags = Constants.DDD_RAW_TARGET_PATH;
 
             // Removing a mapping must give the same target path as when it was made, since the
             // removal looks for an exact match.
             if (!create)
-                flags = flags | 0x2 | 0x4;
+                flags = flags | Constants.DDD_REMOVE_DEFINITION | Constants.DDD_EXACT_MATCH_ON_REMOVE;
 
 
             // Example: 'x' and "C:\Data" map X: to "\??\C:\Data".

@@ -1,4 +1,5 @@
 using System.IO;
+using taltaTro.Hurricane.InterOp.WinApi;
 
 namespace taltaTro.Hurricane.InterOp.Windows
 {
@@ -39,7 +40,7 @@ namespace taltaTro.Hurricane.InterOp.Windows
                     reader.BaseStream.Position += 18;
                     result.LaaFlagPosition = reader.BaseStream.Position;
                     result.LaaFlags = reader.ReadInt16();
-                    result.IsLaaActivated = (result.LaaFlags & 0x20) == 0x20;
+                    result.IsLaaActivated = (result.LaaFlags & Constants.IMAGE_FILE_LARGE_ADDRESS_AWARE) == Constants.IMAGE_FILE_LARGE_ADDRESS_AWARE;
                     return result;
                 }
             }
@@ -67,13 +68,13 @@ namespace taltaTro.Hurricane.InterOp.Windows
 
                     if (enabled)
                     {
-                        laaFlags |= 0x20;
+                        laaFlags |= Constants.IMAGE_FILE_LARGE_ADDRESS_AWARE;
                     }
                     else
                     {
                         // The complement is an int. The compound assignment narrows the result
                         // back to short.
-                        laaFlags &= ~(0x20);
+                        laaFlags &= ~Constants.IMAGE_FILE_LARGE_ADDRESS_AWARE;
                     }
 
                     writer.Write(laaFlags);
