@@ -23,14 +23,14 @@ namespace taltaTro.Hurricane.InterOp.Windows
             credui.cbSize = Marshal.SizeOf(credui);
             bool save = false;
             CREDUI_FLAGS flags = CREDUI_FLAGS.ALWAYS_SHOW_UI | CREDUI_FLAGS.GENERIC_CREDENTIALS;
-            CredUIReturnCodes result = CredUi.CredUIPromptForCredentials(ref credui, title, IntPtr.Zero, 0, passwordStringBuilder, 100, userNameStringBuilder, 100, ref save, flags);
+            CredUIReturnCodes result = CredUi.CredUIPromptForCredentials(ref credui, title, IntPtr.Zero, 0, userNameStringBuilder, 100, passwordStringBuilder, 100, ref save, flags);
 
             // RequestSucceeded is true only on NO_ERROR. Cancelling the prompt yields false.
             return new RequestedCredentials()
             {
                 RequestSucceeded = result == CredUIReturnCodes.NO_ERROR,
-                UserName = passwordStringBuilder.ToString(),
-                Password = userNameStringBuilder.ToString()
+                UserName = userNameStringBuilder.ToString(),
+                Password = passwordStringBuilder.ToString()
             };
         }
     }
