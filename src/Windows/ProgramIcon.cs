@@ -53,15 +53,15 @@ namespace taltaTro.Hurricane.InterOp.Windows
                 if (regString.Length > 3)
                     regString = regString.Substring(1, regString.Length - 2);
 
-            int beginIndex = 0;
+            int iconIndex = 0;
             int endIndex = regString.IndexOf(",");
 
             if (endIndex == -1)
                 endIndex = regString.Length;
             else
-                beginIndex = Int32.Parse(regString.Substring(endIndex + 1));
+                iconIndex = Int32.Parse(regString.Substring(endIndex + 1));
 
-            return new ProgramIcon(regString.Substring(0, endIndex), beginIndex);
+            return new ProgramIcon(regString.Substring(0, endIndex), iconIndex);
         }
 
         /// <summary>
