@@ -95,11 +95,6 @@ namespace taltaTro.Hurricane.InterOp.Windows
                             {
                                 UInt32 val = Convert.ToUInt32(value);
                                 byte[] bytearray = new byte[4];
-                                bytearray[0] = (byte)(val & 0xFF);
-                                bytearray[1] = (byte)((val & 0xFF00) >> 1);
-                                bytearray[2] = (byte)((val & 0xFF0000) >> 2);
-                                bytearray[3] = (byte)((val & 0xFF000000) >> 3);
-
                                 // Least significant byte first: 0x01020304 is stored as 04 03 02
                                 // 01.
                                 bytearray[0] = (byte)(val & 0xFF);

@@ -241,11 +241,9 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
 
             GBSP_CREATE_BSP gbspCreateBsp = (GBSP_CREATE_BSP)Marshal.GetDelegateForFunctionPointer(_functionHook.GBSP_CreateBSP, typeof(GBSP_CREATE_BSP));
 
-            var result = parameters.GetPointer();
-
             // The raw int is cast without a range check, so values outside GBSP_RETVAL pass
             // through unchanged.
-            return (GBSP_RETVAL)gbspCreateBsp.Invoke(mapFileName, result);
+            return (GBSP_RETVAL)gbspCreateBsp.Invoke(mapFileName, parameters.GetPointer());
         }
 
         /// <summary>
