@@ -57,8 +57,8 @@ namespace taltaTro.Hurricane.InterOp.DotNet {
 
             // Add References to compile with dynamic code.
             if (references != null) {
-                foreach (var ass in references) {
-                    parameters.ReferencedAssemblies.Add(ass.AssemblyPath());
+                foreach (var reference in references) {
+                    parameters.ReferencedAssemblies.Add(reference.AssemblyPath());
                 }
             }
 

@@ -95,7 +95,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
         public TDataObject DoMapping(byte[] data, ref long calculatedSize, long startIndex = 0)
         {
             var previousCulture = Thread.CurrentThread.CurrentCulture;
-            var preivousUICulture = Thread.CurrentThread.CurrentUICulture;
+            var previousUICulture = Thread.CurrentThread.CurrentUICulture;
 
             // TDataObject needs a public parameterless constructor.
             ObjectInstance = Activator.CreateInstance<TDataObject>();
@@ -104,7 +104,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             calculatedSize = Configure(ObjectInstance, data.Length, startIndex, MarshallingOperation.Map);
 
             Thread.CurrentThread.CurrentCulture = previousCulture;
-            Thread.CurrentThread.CurrentUICulture = preivousUICulture;
+            Thread.CurrentThread.CurrentUICulture = previousUICulture;
 
             return ObjectInstance;
         }
@@ -122,7 +122,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             byte[] result = new byte[0];
 
             var previousCulture = Thread.CurrentThread.CurrentCulture;
-            var preivousUICulture = Thread.CurrentThread.CurrentUICulture;
+            var previousUICulture = Thread.CurrentThread.CurrentUICulture;
 
             // The mappings are cleared before each run, so a map instance can be used again.
             foreach (var map in _mappings)
@@ -142,7 +142,7 @@ namespace taltaTro.Hurricane.InterOp.Marshalling
             }
 
             Thread.CurrentThread.CurrentCulture = previousCulture;
-            Thread.CurrentThread.CurrentUICulture = preivousUICulture;
+            Thread.CurrentThread.CurrentUICulture = previousUICulture;
 
             return result;
         }

@@ -53,7 +53,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
             try
             {
                 var files = this.GetAssemblyFiles();
-                this.LoadAssemblys(files);
+                this.LoadAssemblies(files);
                 return base.JustLoadTypes(multicore);
             }
             catch (Exception)
@@ -90,13 +90,13 @@ namespace taltaTro.Hurricane.InterOp.Reflection
             this.Start();
         }
 
-        private void LoadAssemblys(IEnumerable<string> assemblys)
+        private void LoadAssemblies(IEnumerable<string> assemblyFiles)
         {
-            if (assemblys == null)
+            if (assemblyFiles == null)
                 return;
 
-            foreach (var assembly in assemblys)
-                TryLoad(assembly);
+            foreach (var assemblyFile in assemblyFiles)
+                TryLoad(assemblyFile);
         }
 
         private IEnumerable<string> GetAssemblyFiles()
@@ -140,10 +140,10 @@ namespace taltaTro.Hurricane.InterOp.Reflection
         public void Load(string filename)
         {
             var data = File.ReadAllBytes(filename);
-            var ass = Assembly.ReflectionOnlyLoad(data);
+            var reflectionOnlyAssembly = Assembly.ReflectionOnlyLoad(data);
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (ass.FullName == assembly.FullName)
+                if (reflectionOnlyAssembly.FullName == assembly.FullName)
                 {
                     return;
                 }

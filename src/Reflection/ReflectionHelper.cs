@@ -416,7 +416,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
                 }
                 catch (Exception)
                 {
-                    result = value.ConverListIntoNetStandardList(valueType);
+                    result = value.ConvertListIntoNetStandardList(valueType);
                 }
             }
             catch
@@ -430,7 +430,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
         /// <param name="value">The value.</param>
         /// <param name="valueType">Type of the value.</param>
         /// <returns></returns>
-        private static object ConverListIntoNetStandardList(this object value, Type valueType)
+        private static object ConvertListIntoNetStandardList(this object value, Type valueType)
         {
             object result;
             if (valueType.IsGenericType)

@@ -64,9 +64,9 @@ namespace taltaTro.Hurricane.InterOp.Reflection
             }
             else
             {
-                foreach (var asssembly in AppDomain.CurrentDomain.GetAssemblies())
+                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
                 {
-                    AddRange(SearchTypes(asssembly), typeList);
+                    AddRange(SearchTypes(assembly), typeList);
                 }
             }
             
@@ -105,7 +105,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
             return false;
         }
 
-        private ConcurrentBag<T0> AddRange<T0>(IEnumerable<T0> enumerable, ConcurrentBag<T0> concurrentBag)
+        private ConcurrentBag<TItem> AddRange<TItem>(IEnumerable<TItem> enumerable, ConcurrentBag<TItem> concurrentBag)
         {
             foreach (var item in enumerable)
             {

@@ -46,7 +46,7 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
         private delegate int GBSP_LightGBSPFile(string bspFileName, IntPtr lightParams);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        private delegate int GBSP_S_FILE(string bspFileName);
+        private delegate int GBSP_SAVE_FILE(string bspFileName);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
         private delegate int GBSP_UpdateEntities(string mapFileName, string bspFileName);
@@ -257,7 +257,7 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
                 throw new InvalidOperationException("Not initialized!");
             }
 
-            GBSP_S_FILE gbspSaveFile = (GBSP_S_FILE)Marshal.GetDelegateForFunctionPointer(_functionHook.GBSP_SaveGBSPFile, typeof(GBSP_S_FILE));
+            GBSP_SAVE_FILE gbspSaveFile = (GBSP_SAVE_FILE)Marshal.GetDelegateForFunctionPointer(_functionHook.GBSP_SaveGBSPFile, typeof(GBSP_SAVE_FILE));
             GBSP_FREE_BSP gbspFreeBsp = (GBSP_FREE_BSP)Marshal.GetDelegateForFunctionPointer(_functionHook.GBSP_FreeBSP, typeof(GBSP_FREE_BSP));
 
             // The save must run before the free, because the free drops the compiled BSP that the
