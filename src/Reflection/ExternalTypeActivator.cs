@@ -83,7 +83,7 @@ namespace taltaTro.Hurricane.InterOp.Reflection
         }
 
 
-        public new void Start(string path, string pattern)
+        public void Start(string path, string pattern)
         {
             _pattern = pattern;
             _path = path;
