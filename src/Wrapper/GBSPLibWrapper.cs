@@ -349,10 +349,10 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
 
             // The stages run in the order create, save, visibility, light, and each later stage
             // reads the file the save wrote. The first error or cancel stops the chain.
-            var createBspResult = CreateBsp(mapFileName, bspParms);
+            var stageResult = CreateBsp(mapFileName, bspParms);
             // Only GBSP_ERROR and GBSP_CANCEL stop here. Any other value, including one outside
             // the enum, moves on to the next stage.
-            switch (createBspResult)
+            switch (stageResult)
             {
                 case GBSP_RETVAL.GBSP_ERROR:
                     if (this.OnMessageReceived != null)
@@ -367,8 +367,8 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
                     return string.Empty;
             }
 
-            createBspResult = SaveBsp(resultFileName);
-            switch (createBspResult)
+            stageResult = SaveBsp(resultFileName);
+            switch (stageResult)
             {
                 case GBSP_RETVAL.GBSP_ERROR:
                     if (this.OnMessageReceived != null)
@@ -387,8 +387,8 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
             // field by field for a struct or by reference for a class.
             if (!Equals(visParms, default(VisParms)))
             {
-                createBspResult = CalculateVisibiliy(resultFileName, visParms);
-                switch (createBspResult)
+                stageResult = CalculateVisibiliy(resultFileName, visParms);
+                switch (stageResult)
                 {
                     case GBSP_RETVAL.GBSP_ERROR:
                         if (this.OnMessageReceived != null)
@@ -408,8 +408,8 @@ namespace taltaTro.Hurricane.InterOp.Wrapper
             // and saves the BSP.
             if (!Equals(lightParms, default(LightParms)))
             {
-                createBspResult = CalculateRadiosity(resultFileName, lightParms);
-                switch (createBspResult)
+                stageResult = CalculateRadiosity(resultFileName, lightParms);
+                switch (stageResult)
                 {
                     case GBSP_RETVAL.GBSP_ERROR:
                         if (this.OnMessageReceived != null)
